@@ -161,7 +161,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                         tabs1.Controls.Add(li);
                         // This style is set again on every pass of the loop; repeating it has no
                         // further effect after the first pass.
-                        tabs1.Attributes.Add("style", "border: 1px solid #999999;background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
+                        tabs1.Attributes.Add("style", "background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
                         HtmlGenericControl ahref = new HtmlGenericControl("a");
                         // Add link to menu items
                         ahref.Attributes.Add("target", "_blank");
@@ -188,7 +188,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                         HtmlGenericControl li1 = new HtmlGenericControl("li");
                         // Add menu items
                         tabs2.Controls.Add(li1);
-                        tabs2.Attributes.Add("style", "border: 1px solid #999999;background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
+                        tabs2.Attributes.Add("style", "background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
                         HtmlGenericControl ahref1 = new HtmlGenericControl("a");
                         // Add link to menu items
                         ahref1.Attributes.Add("target", "_blank");
@@ -212,7 +212,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                         HtmlGenericControl li1 = new HtmlGenericControl("li");
                         // Add menu items
                         tabs3.Controls.Add(li1);
-                        tabs3.Attributes.Add("style", "border: 1px solid #999999;background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
+                        tabs3.Attributes.Add("style", "background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
                         HtmlGenericControl ahref1 = new HtmlGenericControl("a");
                         // Add link to menu items
                         ahref1.Attributes.Add("target", "_blank");
@@ -239,7 +239,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                         HtmlGenericControl li1 = new HtmlGenericControl("li");
                         // Add menu items
                         tabs4.Controls.Add(li1);
-                        tabs4.Attributes.Add("style", "border: 1px solid #999999;background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
+                        tabs4.Attributes.Add("style", "background-color: #F0F0F0;box-shadow: 0px 0px 8px #999999; -moz-box-shadow: 0px 0px 10px #999999;-webkit-box-shadow: 0px 0px 10px #999999;border: 1px solid #D9D9D9;border-radius: 0px 15px 0px 15px;");
                         HtmlGenericControl ahref1 = new HtmlGenericControl("a");
                         // Add link to menu items
                         ahref1.Attributes.Add("target", "_blank");
