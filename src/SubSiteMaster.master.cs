@@ -257,6 +257,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
         }
         catch
         {
+            throw;
         }
 
         // Added on every request, postbacks included, because controls added to the header are not
@@ -285,6 +286,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
         }
         catch
         {
+            throw;
         }
     }
 
