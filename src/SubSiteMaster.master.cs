@@ -129,11 +129,9 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
             // Security_Rights_Details before the rights query below reads them.
             EntryCheck();
             DataSet ds = new DataSet();
-            DataTable dtprg = new DataTable();
             DataView dvprg = new DataView();
 
             string sqlquery = string.Empty;
-            string acd = string.Empty;
 
             // Two statements run as one batch: the first result set lists the distinct chart
             // headers the user holds, the second lists the rows behind them in header then page
