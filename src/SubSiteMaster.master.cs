@@ -30,7 +30,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
         if (Group_Code.Contains(";"))
         {
             string[] group_semi = Group_Code.Split(';');
-            Group_Code = group_semi[0].ToString();
+            Group_Code = group_semi[0];
         }
 
         // Uses the raw session value while Group_Code holds only the first segment. Blank, "0" and
@@ -98,7 +98,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                 if (designationCode != "" && designationCode != null)
                 {
                     string designation = "";
-                    sql = "select dm.desig_name from desig_master dm where dm.desig_code='" + designationCode.ToString() + "' and collegecode=" + Session["collegecode"].ToString() + "";
+                    sql = "select dm.desig_name from desig_master dm where dm.desig_code='" + designationCode + "' and collegecode=" + Session["collegecode"].ToString();
                     designation = da.GetFunction(sql);
 
                     string staffname = "";
@@ -109,9 +109,9 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                     sql = "select dt.dept_acronym from Department dt,stafftrans st where dt.Dept_code=st.dept_code and staff_code='" + Session["staff_code"] + "' and latestrec=1";
 
                     dept_name = da.GetFunction(sql);
-                    lbslstaffname.Text = Convert.ToString(staffname);
-                    lbldesignation.Text = Convert.ToString(designation);
-                    lbldept.Text = Convert.ToString(dept_name);
+                    lbslstaffname.Text = staffname;
+                    lbldesignation.Text = designation;
+                    lbldept.Text = dept_name;
                 }
             }
             else
@@ -119,7 +119,7 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                 string FullName = "";
                 sql = "select full_name from usermaster where user_code='" + Session["UserCode"] + "'";
                 FullName = da.GetFunction(sql);
-                lbslstaffname.Text = Convert.ToString(FullName);
+                lbslstaffname.Text = FullName;
             }
         }
         try
