@@ -90,25 +90,21 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
                 img_stfphoto.ImageUrl = "~/Handler/staffphoto.ashx?staff_code=" + Session["Staff_Code"];
                 imgstdphoto.ImageUrl = "~/Handler/staffphoto.ashx?staff_code=" + Session["Staff_Code"];
 
-                string designationCode = "";
                 sql = "select desig_code from stafftrans where staff_code='" + Convert.ToString(Session["Staff_Code"]) + "' and latestrec=1";
-                designationCode = da.GetFunction(sql);
+                string designationCode = da.GetFunction(sql);
                 // Name and department are only shown when a current (latestrec=1) designation
                 // exists; with none the labels stay unset.
                 if (designationCode != "" && designationCode != null)
                 {
-                    string designation = "";
                     sql = "select dm.desig_name from desig_master dm where dm.desig_code='" + designationCode + "' and collegecode=" + Session["collegecode"].ToString();
-                    designation = da.GetFunction(sql);
+                    string designation = da.GetFunction(sql);
 
-                    string staffname = "";
                     sql = "select staff_name from staffmaster where staff_code='" + Session["staff_code"] + "'";
-                    staffname = da.GetFunction(sql);
+                    string staffname = da.GetFunction(sql);
 
-                    string dept_name = "";
                     sql = "select dt.dept_acronym from Department dt,stafftrans st where dt.Dept_code=st.dept_code and staff_code='" + Session["staff_code"] + "' and latestrec=1";
 
-                    dept_name = da.GetFunction(sql);
+                    string dept_name = da.GetFunction(sql);
                     lbslstaffname.Text = staffname;
                     lbldesignation.Text = designation;
                     lbldept.Text = dept_name;
@@ -116,9 +112,8 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
             }
             else
             {
-                string FullName = "";
                 sql = "select full_name from usermaster where user_code='" + Session["UserCode"] + "'";
-                FullName = da.GetFunction(sql);
+                string FullName = da.GetFunction(sql);
                 lbslstaffname.Text = FullName;
             }
         }
@@ -128,18 +123,15 @@ public partial class SubSiteMaster : System.Web.UI.MasterPage
             // Runs on every request, including postbacks, so the six chart rows are written to
             // Security_Rights_Details before the rights query below reads them.
             EntryCheck();
-            DataSet ds = new DataSet();
-            DataView dvprg = new DataView();
-
-            string sqlquery = string.Empty;
+            DataView dvprg;
 
             // Two statements run as one batch: the first result set lists the distinct chart
             // headers the user holds, the second lists the rows behind them in header then page
             // priority order.
-            sqlquery = "  select distinct HeaderName from Security_Rights_Details where Rights_Code in(select rights_code from security_user_right where " + grouporusercode + " ) and ModuleName='Charts'";
+            string sqlquery = "  select distinct HeaderName from Security_Rights_Details where Rights_Code in(select rights_code from security_user_right where " + grouporusercode + " ) and ModuleName='Charts'";
             sqlquery = sqlquery + " select ModuleName ,HeaderName ,Rights_Code ,ReportId ,ReportName ,PageName ,HelpURL  from Security_Rights_Details where Rights_Code in (select rights_code from security_user_right where " + grouporusercode + " ) and ModuleName='Charts'  order by HeaderPriority, PagePriority asc";
             
-            ds = da.select_method_wo_parameter(sqlquery, "Text");
+            DataSet ds = da.select_method_wo_parameter(sqlquery, "Text");
             // Tables[0] is checked for rows so that the Tables[1] menus are only built when at
             // least one header is granted; if the first table is empty every menu list keeps its
             // markup default visibility.
